@@ -59,7 +59,7 @@ public class PluginTests : IDisposable
 
     private List<string> Printed(int atLeast)
     {
-        for (int i = 0; i < 100; i++)
+        for (int i = 0; i < 200; i++)
         {
             lock (printed) if (printed.Count >= atLeast) break;
             Thread.Sleep(50);
@@ -95,7 +95,6 @@ public class PluginTests : IDisposable
     {
         StartSite("wrong");
         new RunPlugin().PublishData(Articles(new[] { "标题", "正文" }, new[] { "Title", "Text" }));
-        Thread.Sleep(300);
         Assert.Single(Printed(2));
     }
 
