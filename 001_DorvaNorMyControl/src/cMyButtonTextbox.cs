@@ -181,40 +181,26 @@ namespace DorvaNor.MyControl
         public event EventHandler ButtonClick;
         private void textBox_TextChanged(object sender, EventArgs e)
         {
-            try
-            {
-                // m_Text is updated before the event is raised, so handlers reading Text see the
-                // new value.
-                this.m_Text = this.textBox.Text;
-                // The surrounding catch also swallows any exception thrown inside a subscriber.
+            // m_Text is updated before the event is raised, so handlers reading Text see the
+            // new value.
+            this.m_Text = this.textBox.Text;
+            if (this.TextChange != null)
                 this.TextChange(this, e);
-            }
-            catch { }
         }
         private void button_Click(object sender, EventArgs e)
         {
-            try
-            {
-                if (this.ButtonClick != null)
-                    this.ButtonClick(this, e);
-            }
-            catch { }
+            if (this.ButtonClick != null)
+                this.ButtonClick(this, e);
         }
         private void textBox_Leave(object sender, EventArgs e)
         {
-            try
-            {
+            if (this.TextLeave != null)
                 this.TextLeave(this, e);
-            }
-            catch { }
         }
         private void textBox_Enter(object sender, EventArgs e)
         {
-            try
-            {
+            if (this.TextEnter != null)
                 this.TextEnter(this, e);
-            }
-            catch { }
         }
 
         public Image ButtonImage

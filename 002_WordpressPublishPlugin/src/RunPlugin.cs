@@ -248,7 +248,7 @@ namespace WordpressPublishPlugin
             DateTime pubdate = DateTime.Parse(pDate);
 
             url = webUrl + "/wp-admin/post.php";
-            url = url + "<POST>_wpnonce=" + _wpnonce + "&_wp_http_referer=%2Fwp-admin%2Fpost-new.php&user_ID=1&action=editpost&originalaction=editpost&post_author=1&post_type=post " + "&original_post_status=auto-draft&referredby=" + "http%3A%2F%2F" + webUrl + "%2Fwp-admin%2Fedit.php" + "&_wp_original_http_referer=" + "http%3A%2F%2F" + webUrl + "%2Fwp-admin%2Fedit.php" + "&auto_draft=0&post_ID=" + post_ID + "&autosavenonce=" + autosavenonce +
+            url = url + "<POST>_wpnonce=" + _wpnonce + "&_wp_http_referer=%2Fwp-admin%2Fpost-new.php&user_ID=1&action=editpost&originalaction=editpost&post_author=1&post_type=post " + "&original_post_status=auto-draft&referredby=" + "http%3A%2F%2F" + webUrl.Substring(7, webUrl.Length - 7) + "%2Fwp-admin%2Fedit.php" + "&_wp_original_http_referer=" + "http%3A%2F%2F" + webUrl.Substring(7, webUrl.Length - 7) + "%2Fwp-admin%2Fedit.php" + "&auto_draft=0&post_ID=" + post_ID + "&autosavenonce=" + autosavenonce +
                        "&meta-box-order-nonce=" + meta_box_order_nonce + "&closedpostboxesnonce=" + closedpostboxesnonce + "&post_title=" + HttpUtility.UrlEncode(title, Encoding.UTF8) + "&samplepermalinknonce=" + samplepermalinknonce + "&content=" + HttpUtility.UrlEncode(content, Encoding.UTF8) + "&wp-preview=&hidden_post_status=draft&post_status=draft&hidden_post_password=&hidden_post_visibility=public&visibility=public&post_password=&aa=" + pubdate.Year.ToString() + "&mm=" + pubdate.Month.ToString() + "&jj=" + pubdate.Day.ToString() + "&hh=" + pubdate.Hour.ToString() + "&mn=" + pubdate.Minute.ToString() + "&ss=" + pubdate.Second.ToString() + "&hidden_mm=" + DateTime.Now.Month.ToString() + "&cur_mm=" + DateTime.Now.Month.ToString() + "&hidden_jj=" + DateTime.Now.Day.ToString() + "&cur_jj=" + DateTime.Now.Day.ToString() + "&hidden_aa=" + DateTime.Now.Year.ToString() + "&cur_aa=" + DateTime.Now.Year.ToString() + "&hidden_hh=" + DateTime.Now.Hour.ToString() + "&cur_hh=" + DateTime.Now.Hour.ToString() + "&hidden_mn=" + DateTime.Now.Minute.ToString() + "&cur_mn=" + DateTime.Now.Minute.ToString() + "&original_publish=%E5%8F%91%E5%B8%83&publish=%E5%8F%91%E5%B8%83&post_format=0&post_category%5B%5D=0";
             if (category != "")
             {
@@ -432,103 +432,146 @@ namespace WordpressPublishPlugin
             Stream stream;
             string html = "";
             response = (HttpWebResponse)request.GetResponse();
-            stream = response.GetResponseStream();
-
-            html = "";
-
-            if (response.Cookies.Count > 0)
-            {
-                _cc = response.Cookies;
-            }
-
-           //根据相应头信息设置解码方式
-            bool blIsRead = false;
-
             try
             {
-                String strCharSet = response.CharacterSet;
-                //指定采集网页的编码方式           
-                encoding = Encoding.GetEncoding(response.CharacterSet);//charset=iso-8859-1的时候
-                // A reported charset of iso-8859-1 or an empty one is treated as unreliable. The
-                // body is then read in full and its own charset declaration decides the encoding.
-                if (strCharSet.ToLower() == "iso-8859-1" || strCharSet == "")
+                stream = response.GetResponseStream();
+
+                html = "";
+
+                if (response.Cookies.Count > 0)
                 {
-                    encoding = Encoding.UTF8;
-                    blIsRead = true;//GetEncoding判断的字符集问题，重新读取页面head部分
+                    _cc = response.Cookies;
                 }
-            }
-            catch
-            {
-                // An unknown or missing charset name makes GetEncoding throw. The system ANSI code
-                // page is used instead.
-                encoding = Encoding.Default;
-            }
-            // gzip must match exactly; deflate only has to be a prefix.
-            if (response.ContentEncoding == "gzip")
-            {//解压gzip 
-                if (blIsRead)
+
+               //根据相应头信息设置解码方式
+                bool blIsRead = false;
+
+                try
                 {
-                    GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress);
-                    byte[] byBuff = new byte[1024];
-                    MemoryStream ms = new MemoryStream();
-                    int r = gzip.Read(byBuff, 0, byBuff.Length);
-                    while (r > 0)
+                    String strCharSet = response.CharacterSet;
+                    //指定采集网页的编码方式           
+                    encoding = strCharSet == "" ? Encoding.UTF8 : Encoding.GetEncoding(strCharSet);//charset=iso-8859-1的时候
+                    // A reported charset of iso-8859-1 or an empty one is treated as unreliable. The
+                    // body is then read in full and its own charset declaration decides the encoding.
+                    if (strCharSet.ToLower() == "iso-8859-1" || strCharSet == "")
                     {
-                        ms.Write(byBuff, 0, r);
-                        r = gzip.Read(byBuff, 0, byBuff.Length);
+                        encoding = Encoding.UTF8;
+                        blIsRead = true;//GetEncoding判断的字符集问题，重新读取页面head部分
                     }
-                    gzip.Close();
-                    // The charset declaration is plain ASCII, so decoding as ASCII is enough to
-                    // find it. For charset="utf-8", the match is "utf-8 and stripping quotes
-                    // leaves utf-8.
-                    string strchar = Encoding.ASCII.GetString(ms.ToArray());
-                    //读取关键字确定页面编码方式
-                    Match m1 = Regex.Match(strchar, "(?<=charset=)([^<]+?)(?=[\"|\']+?)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-                    string theEncoding = m1.ToString();
-                    theEncoding = Regex.Replace(theEncoding, "[\"|\']", "");
-                    if (theEncoding != "")
+                }
+                catch
+                {
+                    // An unknown charset name, or none at all (no Content-Type), makes GetEncoding
+                    // throw. The system ANSI code page is used instead.
+                    encoding = Encoding.Default;
+                }
+                // gzip must match exactly; deflate only has to be a prefix.
+                if (response.ContentEncoding == "gzip")
+                {//解压gzip 
+                    if (blIsRead)
                     {
-                        // An unknown name found here is not caught and propagates out of GetHtml.
-                        encoding = Encoding.GetEncoding(theEncoding);//根据关键字指定编码方式
+                        GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress);
+                        byte[] byBuff = new byte[1024];
+                        MemoryStream ms = new MemoryStream();
+                        int r = gzip.Read(byBuff, 0, byBuff.Length);
+                        while (r > 0)
+                        {
+                            ms.Write(byBuff, 0, r);
+                            r = gzip.Read(byBuff, 0, byBuff.Length);
+                        }
+                        gzip.Close();
+                        // The charset declaration is plain ASCII, so decoding as ASCII is enough to
+                        // find it. For charset="utf-8", the match is "utf-8 and stripping quotes
+                        // leaves utf-8.
+                        string strchar = Encoding.ASCII.GetString(ms.ToArray());
+                        //读取关键字确定页面编码方式
+                        Match m1 = Regex.Match(strchar, "(?<=charset=)([^<]+?)(?=[\"|\']+?)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                        string theEncoding = m1.ToString();
+                        theEncoding = Regex.Replace(theEncoding, "[\"|\']", "");
+                        if (theEncoding != "")
+                        {
+                            // An unknown name found here is not caught and propagates out of GetHtml.
+                            encoding = Encoding.GetEncoding(theEncoding);//根据关键字指定编码方式
+                        }
+                        else
+                        {
+                            encoding = Encoding.Default;
+                        }
+
+                        //重新格式化
+                        ms.Seek(0, SeekOrigin.Begin);
+                        StreamReader reader = new StreamReader(ms, encoding);
+                        html = reader.ReadToEnd();
+                        ms.Close();
+                        ms.Dispose();
+                        reader.Close();
+                        reader.Dispose();
                     }
                     else
                     {
-                        encoding = Encoding.Default;
+                        GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress);
+                        StreamReader reader = new StreamReader(gzip, encoding);
+                        html = reader.ReadToEnd();
+                        reader.Close();
+                        reader.Dispose();
+                        gzip.Close();
                     }
+                }
+                else if (response.ContentEncoding.StartsWith("deflate"))
+                {//解压deflate
+                    if (blIsRead)
+                    {
+                        DeflateStream deflate = new DeflateStream(stream, CompressionMode.Decompress);
+                        byte[] byBuff = new byte[1024];
+                        MemoryStream ms = new MemoryStream();
+                        int r = deflate.Read(byBuff, 0, byBuff.Length);
+                        while (r > 0)
+                        {
+                            ms.Write(byBuff, 0, r);
+                            r = deflate.Read(byBuff, 0, byBuff.Length);
+                        }
+                        deflate.Close();
+                        string strchar = Encoding.ASCII.GetString(ms.ToArray());
+                        Match m1 = Regex.Match(strchar, "(?<=charset=)([^<]+?)(?=[\"|\']+?)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
+                        string theEncoding = m1.ToString();
+                        theEncoding = Regex.Replace(theEncoding, "[\"|\']", "");
+                        if (theEncoding != "")
+                        {
+                            encoding = Encoding.GetEncoding(theEncoding);
+                        }
+                        else
+                        {
+                            encoding = Encoding.Default;
+                        }
 
-                    //重新格式化
-                    ms.Seek(0, SeekOrigin.Begin);
-                    StreamReader reader = new StreamReader(ms, encoding);
-                    html = reader.ReadToEnd();
-                    ms.Close();
-                    ms.Dispose();
-                    reader.Close();
-                    reader.Dispose();
+                        ms.Seek(0, SeekOrigin.Begin);
+                        StreamReader reader = new StreamReader(ms, encoding);
+                        html = reader.ReadToEnd();
+                        ms.Close();
+                        ms.Dispose();
+                        reader.Close();
+                        reader.Dispose();
+                    }
+                    else
+                    {
+                        DeflateStream deflate = new DeflateStream(stream, CompressionMode.Decompress);
+                        StreamReader reader = new StreamReader(deflate, encoding);
+                        html = reader.ReadToEnd();
+                        reader.Close();
+                        reader.Dispose();
+                    }
                 }
-                else
-                {
-                    GZipStream gzip = new GZipStream(stream, CompressionMode.Decompress);
-                    StreamReader reader = new StreamReader(gzip, encoding);
-                    html = reader.ReadToEnd();
-                    reader.Close();
-                    reader.Dispose();
-                    gzip.Close();
-                }
-            }
-            else if (response.ContentEncoding.StartsWith("deflate"))
-            {//解压deflate
-                if (blIsRead)
-                {
-                    DeflateStream deflate = new DeflateStream(stream, CompressionMode.Decompress);
+                else if (blIsRead)
+                {//没有进行压缩，但是网页编码是UTF-8,大部分gb2312等都会指定编码方式
                     byte[] byBuff = new byte[1024];
                     MemoryStream ms = new MemoryStream();
-                    int r = deflate.Read(byBuff, 0, byBuff.Length);
+                    int r = stream.Read(byBuff, 0, byBuff.Length);
                     while (r > 0)
                     {
                         ms.Write(byBuff, 0, r);
-                        r = deflate.Read(byBuff, 0, byBuff.Length);
+                        r = stream.Read(byBuff, 0, byBuff.Length);
                     }
-                    deflate.Close();
+
                     string strchar = Encoding.ASCII.GetString(ms.ToArray());
                     Match m1 = Regex.Match(strchar, "(?<=charset=)([^<]+?)(?=[\"|\']+?)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
                     string theEncoding = m1.ToString();
@@ -549,60 +592,23 @@ namespace WordpressPublishPlugin
                     ms.Dispose();
                     reader.Close();
                     reader.Dispose();
+
                 }
-                else
+                else//没有经过压缩
                 {
-                    DeflateStream deflate = new DeflateStream(stream, CompressionMode.Decompress);
-                    StreamReader reader = new StreamReader(deflate, encoding);
+                    StreamReader reader = new StreamReader(stream, encoding);
                     html = reader.ReadToEnd();
                     reader.Close();
                     reader.Dispose();
                 }
+
+                stream.Close();
+                stream.Dispose();
             }
-            else if (blIsRead)
-            {//没有进行压缩，但是网页编码是UTF-8,大部分gb2312等都会指定编码方式
-                byte[] byBuff = new byte[1024];
-                MemoryStream ms = new MemoryStream();
-                int r = stream.Read(byBuff, 0, byBuff.Length);
-                while (r > 0)
-                {
-                    ms.Write(byBuff, 0, r);
-                    r = stream.Read(byBuff, 0, byBuff.Length);
-                }
-
-                string strchar = Encoding.ASCII.GetString(ms.ToArray());
-                Match m1 = Regex.Match(strchar, "(?<=charset=)([^<]+?)(?=[\"|\']+?)", RegexOptions.IgnoreCase | RegexOptions.Multiline);
-                string theEncoding = m1.ToString();
-                theEncoding = Regex.Replace(theEncoding, "[\"|\']", "");
-                if (theEncoding != "")
-                {
-                    encoding = Encoding.GetEncoding(theEncoding);
-                }
-                else
-                {
-                    encoding = Encoding.Default;
-                }
-
-                ms.Seek(0, SeekOrigin.Begin);
-                StreamReader reader = new StreamReader(ms, encoding);
-                html = reader.ReadToEnd();
-                ms.Close();
-                ms.Dispose();
-                reader.Close();
-                reader.Dispose();
-
-            }
-            else//没有经过压缩
+            finally
             {
-                StreamReader reader = new StreamReader(stream, encoding);
-                html = reader.ReadToEnd();
-                reader.Close();
-                reader.Dispose();
+                response.Close();
             }
-
-            stream.Close();
-            stream.Dispose();
-            response.Close();
 
             //去掉html代码中的换行符和空格(把多个变一个)
             html = Regex.Replace(html, "([\\r\\n])[\\s]+", "", RegexOptions.IgnoreCase | RegexOptions.Multiline);
