@@ -36,8 +36,8 @@ namespace DorvaNor.MyControl
             base.Dispose(disposing);
         }
         /// <summary>
-        /// Sizes are hex: control and panel are 255 by 19, and the 24-wide button at x 231 ends
-        /// exactly at 255 (231 + 24), flush with the right edge.
+        /// Control and panel are 255 by 19, and the 24-wide button at x 231 ends exactly at 255
+        /// (231 + 24), flush with the right edge.
         /// </summary>
         private void InitializeComponent()
         {
@@ -62,9 +62,9 @@ namespace DorvaNor.MyControl
             this.button.FlatAppearance.BorderSize = 0;
             this.button.FlatStyle = FlatStyle.Flat;
             this.button.Image = (Image)resources.GetObject("button.Image");
-            this.button.Location = new Point(0xe7, 0);
+            this.button.Location = new Point(231, 0);
             this.button.Name = "button";
-            this.button.Size = new Size(0x18, 0x13);
+            this.button.Size = new Size(24, 19);
             this.button.TabIndex = 1;
             this.button.UseVisualStyleBackColor = false;
             this.button.Click += new EventHandler(this.button_Click);
@@ -74,13 +74,13 @@ namespace DorvaNor.MyControl
             this.panel1.Dock = DockStyle.Fill;
             this.panel1.Location = new Point(0, 0);
             this.panel1.Name = "panel1";
-            this.panel1.Size = new Size(0xff, 0x13);
+            this.panel1.Size = new Size(255, 19);
             this.panel1.TabIndex = 2;
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
             base.Controls.Add(this.panel1);
             base.Name = "cMyButtonTextbox";
-            base.Size = new Size(0xff, 0x13);
+            base.Size = new Size(255, 19);
             this.panel1.ResumeLayout(false);
             this.panel1.PerformLayout();
             base.ResumeLayout(false);
