@@ -259,7 +259,7 @@ namespace WordpressPublishPlugin
                 string[] ca = category.Split(',');
                 for (int i = 0; i < ca.Length; i++)
                 {
-                    url = url + "&post_category%5B%5D=" + ca[i].ToString();
+                    url = url + "&post_category%5B%5D=" + ca[i];
                 }
             }
             else
@@ -275,16 +275,14 @@ namespace WordpressPublishPlugin
         /// </summary>
         private void BugFix_CookieDomain(System.Net.CookieContainer cookieContainer)
         {
-            System.Type _ContainerType = typeof(System.Net.CookieContainer);
-            Hashtable table = (Hashtable)_ContainerType.InvokeMember("m_domainTable", BindingFlags.NonPublic | BindingFlags.GetField | BindingFlags.Instance, null, cookieContainer, new object[] { });
+            Hashtable table = (Hashtable)typeof(System.Net.CookieContainer).InvokeMember("m_domainTable", BindingFlags.NonPublic | BindingFlags.GetField | BindingFlags.Instance, null, cookieContainer, new object[] { });
             ArrayList keys = new ArrayList(table.Keys);
-            foreach (string keyObj in keys)
+            foreach (string key in keys)
             {
-                string key = (string)keyObj;
                 if (key[0] == '.')
                 {
                     string newKey = key.Remove(0, 1);
-                    table[newKey] = table[keyObj];
+                    table[newKey] = table[key];
                 }
             }
         }
@@ -403,7 +401,7 @@ namespace WordpressPublishPlugin
             if (Regex.IsMatch(url, "(?<=<POST>)[\\S\\s]*(?=</POST>)", RegexOptions.IgnoreCase))
             {
                 Match m = Regex.Match(url, "(?<=<POST>)[\\S\\s]*(?=</POST>)", RegexOptions.IgnoreCase);
-                strPostData = m.Groups[0].Value.ToString();
+                strPostData = m.Groups[0].Value;
 
                 // The body is encoded as ASCII, so every non-ASCII character must already be
                 // percent-encoded. That is why title, content and tag go through UrlEncode with
